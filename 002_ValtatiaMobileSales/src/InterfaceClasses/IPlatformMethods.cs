@@ -1,0 +1,7 @@
+namespace Valtatia.MobileSales.InterfaceClasses
+{
+    public interface IPlatformMethods
+    {
+        void ExitApp();
+    }
+}

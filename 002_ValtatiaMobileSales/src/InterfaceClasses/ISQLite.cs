@@ -1,0 +1,10 @@
+using SQLite.Net;
+
+namespace Valtatia.MobileSales.InterfaceClasses
+{
+    // Interface
+    public interface ISQLite
+    {
+        SQLiteConnection GetConnection();
+    }
+}

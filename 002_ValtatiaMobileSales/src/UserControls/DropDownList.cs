@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace Valtatia.MobileSales.UserControls
+{
+    /// <summary>
+    /// Currently holds no state or behaviour.
+    /// </summary>
+    class DropDownList
+    {
+        public DropDownList()
+        {
+
+        }
+    }
+}
