@@ -4,6 +4,7 @@ using SQLite.Net;
 using SQLite.Net.Platform.XamarinAndroid;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(Valtatia.MobileSales.Droid.PlatformImplementations.SQLite_Android))]
 namespace Valtatia.MobileSales.Droid.PlatformImplementations
 {
 	class SQLite_Android : Valtatia.MobileSales.InterfaceClasses.ISQLite

@@ -1,6 +1,7 @@
 using System.Text;
 using System.Security.Cryptography;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Valtatia.MobileSales.Droid.PlatformImplementations.Security_Android))]
 namespace Valtatia.MobileSales.Droid.PlatformImplementations
 {
 	class Security_Android : Valtatia.MobileSales.InterfaceClasses.ISecurity

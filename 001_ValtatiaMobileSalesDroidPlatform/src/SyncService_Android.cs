@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 
 using Valtatia.MobileSales.Classes;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Valtatia.MobileSales.Droid.PlatformImplementations.SyncService_Android))]
 namespace Valtatia.MobileSales.Droid.PlatformImplementations
 {
 	public class SyncService_Android : Valtatia.MobileSales.InterfaceClasses.ISyncService

@@ -26,7 +26,7 @@ namespace Valtatia.MobileSales
         /// Returns the next Monday-to-Friday date strictly after dFromDate; a Friday input gives
         /// the following Monday, three days on. The time of day is kept.
         /// </summary>
-        public static DateTime GetNextWeekDay(DateTime dFromDate)
+        public static DateTime GetNextWeekDay(this DateTime dFromDate)
         {
             DateTime dToday = dFromDate;
             do

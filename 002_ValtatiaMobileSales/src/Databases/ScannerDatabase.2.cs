@@ -120,6 +120,44 @@ namespace Valtatia.MobileSales.Databases
 	}
 
 
+	public class OrderItemDetails
+	{
+		public OrderItemDetails()
+		{}
+
+		public int OrderItemID { get; set; }
+		public int OrderID { get; set; }
+		public int ProductID { get; set; }
+		public int Quantity { get; set; }
+		public decimal Price { get; set; }
+		public string Notes { get; set; }
+		public string Code { get; set; }
+		public string Name { get; set; }
+		public string Department { get; set; }
+		public string Star { get; set; }
+	}
+
+
+	public class OrderDetailsSending
+	{
+		public OrderDetailsSending()
+		{}
+
+		public int OrderItemID { get; set; }
+		public int OrderID { get; set; }
+		public int ProductID { get; set; }
+		public int Quantity { get; set; }
+		public decimal Price { get; set; }
+		public string Notes { get; set; }
+		public string Code { get; set; }
+		public string Name { get; set; }
+		public string Department { get; set; }
+		public DateTime OrderDate { get; set; }
+		public string CustomerName { get; set; }
+		public bool Due { get; set; }
+	}
+
+
 	public class RunCustomers
 	{
 		public RunCustomers()

@@ -1,4 +1,4 @@
-using AppMethods;
+using static Valtatia.MobileSales.AppMethods;
 using Valtatia.MobileSales.Databases;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 
-using AppMethods;
+using static Valtatia.MobileSales.AppMethods;
 using Valtatia.MobileSales.Databases;
 using Valtatia.MobileSales.Screens;
 

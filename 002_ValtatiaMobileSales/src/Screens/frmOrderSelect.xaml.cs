@@ -1,4 +1,3 @@
-using Valtatia.MobileSales.Customs;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

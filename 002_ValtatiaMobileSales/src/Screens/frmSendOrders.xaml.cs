@@ -1,5 +1,3 @@
-using Valtatia.MobileSales.CustomControls;
-using Valtatia.MobileSales.CustomModels;
 using Valtatia.MobileSales.Databases;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Valtatia.MobileSales.Classes;
-using Valtatia.MobileSales.CustomControls;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

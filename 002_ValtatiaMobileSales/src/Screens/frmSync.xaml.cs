@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static AppMethods;
+using static Valtatia.MobileSales.AppMethods;
 
 namespace Valtatia.MobileSales.Screens
 {
