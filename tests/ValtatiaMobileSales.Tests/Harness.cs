@@ -31,6 +31,8 @@ namespace ValtatiaMobileSales.Tests
 
         public AppRun()
         {
+            // As on a phone's main thread, the screens' async handlers run without xunit's context.
+            SynchronizationContext.SetSynchronizationContext(null);
             lock (s_locker)
             {
                 if (!s_blnStarted)
