@@ -103,12 +103,11 @@ namespace ValtatiaMobileSales.Tests
             ((IMenuItemController)page.ToolbarItems.Single(t => t.Text == strText)).Activate();
         }
 
-        public void Tap(Page page, string strList, object item)
+        /// <summary>Taps the first row of the list that fits.</summary>
+        public void Tap<T>(Page page, string strList, Func<T, bool> fits)
         {
             ListView lv = page.FindByName<ListView>(strList);
-            lv.SelectedItem = item;
-            int intIndex = lv.ItemsSource.Cast<object>().ToList().IndexOf(item);
-            lv.NotifyRowTapped(intIndex, null);
+            lv.NotifyRowTapped(lv.ItemsSource.Cast<T>().ToList().FindIndex(i => fits(i)), null);
         }
 
         public string LastAlert

@@ -100,12 +100,9 @@ namespace Valtatia.MobileSales.Screens
 
             PopulateData();
             
-            // PopulateData has reloaded m_listReps from the database, so the new rep is selected
-            // on the basis that it comes back as the last entry.
-            if (m_listReps.Count > 0)
-            {
-                lvReps.SelectedItem = m_listReps[m_listReps.Count - 1];
-            }
+            // PopulateData has reloaded m_listReps from the database, sorted by Name, so the new
+            // rep is found by its RepID.
+            lvReps.SelectedItem = m_listReps.Find(i => i.RepID == rep.RepID);
         }
 
         void btnSave_Clicked(object sender, EventArgs e)

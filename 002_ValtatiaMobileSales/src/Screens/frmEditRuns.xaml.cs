@@ -147,11 +147,14 @@ namespace Valtatia.MobileSales.Screens
                 if(result == true)
                 {
                     RunCustomers x = (RunCustomers)lvRuns.SelectedItem;
-                    // This is a soft delete. The row is flagged Deleted and Modified and stored
-                    // again rather than removed.
-                    x.Modified = true;
-                    x.Deleted = true;
-                    ScannerDatabase.InsertReplaceRunCustomers(x);
+                    // This is a soft delete. Every row of the run is flagged Deleted and Modified
+                    // and stored again rather than removed.
+                    foreach (RunCustomers rc in ScannerDatabase.GetRunCustomers(x.RunNo, false))
+                    {
+                        rc.Modified = true;
+                        rc.Deleted = true;
+                        ScannerDatabase.InsertReplaceRunCustomers(rc);
+                    }
 
                     // Reloads the list so it shows the stored change.
                     PopulateData();
