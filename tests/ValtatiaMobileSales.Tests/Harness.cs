@@ -155,6 +155,7 @@ namespace ValtatiaMobileSales.Tests
             clsSettings.LastRepID = repBob.RepID;
             clsSettings.LastRunNo = 7;
             clsSettings.LastCustomerID = 0;
+            clsSettings.LastDepartment = "Deli";
 
             var run = new AppRun();
             run.Click(run.Top, "btnSignIn");

@@ -95,7 +95,7 @@ namespace Valtatia.MobileSales.Screens
 			// Index 0 gives Max(0, 1) = 1 week, and index 3 gives 6, matching the picker labels.
 			DateTime datStartDate = AppMethods.GetDateByWeek(Math.Max(cboWeek.SelectedIndex * 2, 1));
 
-			m_listOrder = ScannerDatabase.GetOrdersByCustomer(m_intCustomerID);
+			m_listOrder = ScannerDatabase.GetOrdersByCustomer(m_intCustomerID).FindAll(i => i.OrderDate >= datStartDate);
 			lvOrders.ItemsSource = m_listOrder;
 			if (m_listOrder.Count > 0)
 			{
@@ -143,11 +143,12 @@ namespace Valtatia.MobileSales.Screens
 				int intOldOrderID = (datOrder).OrderID;
 
 				DateTime datDate = DateTime.Now;
-				int intDays =  (int)(datDate - datDate.GetNextWeekDay()).TotalDays;
+				int intDays =  (int)(datDate.GetNextWeekDay() - datDate).TotalDays;
 
 				datOrder.OrderSetID = Guid.NewGuid();
 				datOrder.OrderDate = datDate;
 				datOrder.OrderDays = intDays;
+				datOrder.Uploaded = false;
 
 				// InsertOrders returns the new ID, and the copied items are attached to it.
 				m_intOrderID = ScannerDatabase.InsertOrders(datOrder);
