@@ -88,11 +88,6 @@ namespace ValtatiaMobileSales.Tests
             return (T)Top;
         }
 
-        public static T Find<T>(Page page, string strName) where T : Element
-        {
-            return page.FindByName<T>(strName);
-        }
-
         public void Click(Page page, string strButton)
         {
             ((IButtonController)page.FindByName<Button>(strButton)).SendClicked();
