@@ -46,7 +46,7 @@ namespace SQLite.Net
 {
     using SQLite.Net.Attributes;
 
-    public class SQLiteConnection : IDisposable
+    public class SQLiteConnection
     {
         readonly SqliteConnection m_connection;
 
@@ -148,11 +148,6 @@ namespace SQLite.Net
             return Execute("delete from " + Quote(typeof(T).Name));
         }
 
-        public void Dispose()
-        {
-            m_connection.Dispose();
-        }
-
         int Insert(object obj, string strVerb)
         {
             Type type = obj.GetType();
@@ -215,10 +210,8 @@ namespace SQLite.Net
 
         static string SqlType(Type type)
         {
-            if (type == typeof(int) || type == typeof(long) || type == typeof(bool) || type == typeof(DateTime))
+            if (type == typeof(int) || type == typeof(bool) || type == typeof(DateTime))
                 return "integer";
-            if (type == typeof(double) || type == typeof(float))
-                return "float";
             return "varchar";
         }
 
