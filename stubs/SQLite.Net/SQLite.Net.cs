@@ -2,11 +2,14 @@
 // ScannerDatabase, its tables and SQLite_Android call. The storage itself is handed on to
 // Mono.Data.Sqlite. Guid is kept as text, bool as 0/1, DateTime as ticks and decimal as text,
 // both in rows and in the ? parameters of raw SQL, so they read back and compare equal.
+// Table<T>() hands back a TableQuery<T> whose Where and FirstOrDefault run a string Contains
+// in their predicate as SQLite's LIKE does, ignoring the case of ASCII letters.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 using Mono.Data.Sqlite;
 
@@ -79,9 +82,9 @@ namespace SQLite.Net
             return 0;
         }
 
-        public List<T> Table<T>() where T : new()
+        public TableQuery<T> Table<T>() where T : new()
         {
-            return Query<T>("select * from " + Quote(typeof(T).Name));
+            return new TableQuery<T>(Query<T>("select * from " + Quote(typeof(T).Name)));
         }
 
         public List<T> Query<T>(string query, params object[] args) where T : new()
@@ -242,6 +245,62 @@ namespace SQLite.Net
             if (type == typeof(DateTime))
                 return new DateTime(Convert.ToInt64(value));
             return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
+    }
+
+    public class TableQuery<T> : IEnumerable<T>
+    {
+        readonly IEnumerable<T> m_rows;
+
+        internal TableQuery(IEnumerable<T> rows)
+        {
+            m_rows = rows;
+        }
+
+        public TableQuery<T> Where(Expression<Func<T, bool>> predExpr)
+        {
+            return new TableQuery<T>(m_rows.Where(Compile(predExpr)));
+        }
+
+        public T FirstOrDefault(Expression<Func<T, bool>> predExpr)
+        {
+            return m_rows.FirstOrDefault(Compile(predExpr));
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            return m_rows.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        static Func<T, bool> Compile(Expression<Func<T, bool>> predExpr)
+        {
+            return ((Expression<Func<T, bool>>)new LikeRewriter().Visit(predExpr)).Compile();
+        }
+    }
+
+    // Turns text.Contains(part) into Like(text, part): like ('%' || part || '%') in SQLite.
+    class LikeRewriter : ExpressionVisitor
+    {
+        protected override Expression VisitMethodCall(MethodCallExpression node)
+        {
+            if (node.Method.DeclaringType == typeof(string) && node.Method.Name == "Contains")
+                return Expression.Call(typeof(LikeRewriter).GetMethod("Like"), Visit(node.Object), Visit(node.Arguments[0]));
+            return base.VisitMethodCall(node);
+        }
+
+        public static bool Like(string strText, string strPart)
+        {
+            return strText != null && strPart != null && AsciiLower(strText).Contains(AsciiLower(strPart));
+        }
+
+        static string AsciiLower(string strText)
+        {
+            return new string(strText.Select(c => c >= 'A' && c <= 'Z' ? (char)(c + 32) : c).ToArray());
         }
     }
 }

@@ -64,7 +64,7 @@ namespace ValtatiaMobileSales.Tests
             Assert.Equal(1, ((Customers)lvCustomer.SelectedItem).CustomerID);
             customers.FindByName<Picker>("cboDay").SelectedIndex = 0;
             Assert.Equal(new[] { "Corner Shop", "Bakery Lane", "Deli Max" }, Rows(lvCustomer));
-            customers.FindByName<Entry>("txtSearch").Text = "Deli";
+            customers.FindByName<Entry>("txtSearch").Text = "deli";
             AppRun.WaitUntil(() => Rows(lvCustomer).Length == 1);
             Assert.Equal("Deli Max", Rows(lvCustomer)[0]);
         }
@@ -172,7 +172,7 @@ namespace ValtatiaMobileSales.Tests
             var lvProducts = products.FindByName<ListView>("lvProducts");
 
             Assert.Equal(new[] { "Ham", "Cheese" }, Rows(lvProducts));
-            products.FindByName<Entry>("txtSearch").Text = "Che";
+            products.FindByName<Entry>("txtSearch").Text = "che";
             AppRun.WaitUntil(() => Rows(lvProducts).Length == 1);
             Assert.Equal("Cheese", Rows(lvProducts)[0]);
         }
