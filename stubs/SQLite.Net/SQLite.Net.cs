@@ -257,14 +257,14 @@ namespace SQLite.Net
             m_rows = rows;
         }
 
-        public TableQuery<T> Where(Expression<Func<T, bool>> predExpr)
+        public TableQuery<T> Where(Expression<Func<T, bool>> exprPredicate)
         {
-            return new TableQuery<T>(m_rows.Where(Compile(predExpr)));
+            return new TableQuery<T>(m_rows.Where(Compile(exprPredicate)));
         }
 
-        public T FirstOrDefault(Expression<Func<T, bool>> predExpr)
+        public T FirstOrDefault(Expression<Func<T, bool>> exprPredicate)
         {
-            return m_rows.FirstOrDefault(Compile(predExpr));
+            return m_rows.FirstOrDefault(Compile(exprPredicate));
         }
 
         public IEnumerator<T> GetEnumerator()
@@ -277,9 +277,9 @@ namespace SQLite.Net
             return GetEnumerator();
         }
 
-        static Func<T, bool> Compile(Expression<Func<T, bool>> predExpr)
+        static Func<T, bool> Compile(Expression<Func<T, bool>> exprPredicate)
         {
-            return ((Expression<Func<T, bool>>)new LikeRewriter().Visit(predExpr)).Compile();
+            return ((Expression<Func<T, bool>>)new LikeRewriter().Visit(exprPredicate)).Compile();
         }
     }
 
