@@ -24,15 +24,17 @@ namespace Valtatia.MobileSales.Droid.PlatformImplementations
 
 		/// <summary>
 		/// Wraps the event-based web call in a Task. The handler is attached before the call starts
-		/// so the completion cannot be missed.
+		/// so the completion cannot be missed, and it detaches itself once the call completes.
 		/// </summary>
 		public Task<DateTime> GetTimeDate()
 		{
 			var tcsComplete = new TaskCompletionSource<DateTime>();
 			// Error is checked before Cancelled, so a failed call faults the task rather than
 			// cancelling it. TrySet is used so a second completion does not throw.
-			m_SyncService.GetTimeDateCompleted += (sender, e) =>
+			EventHandler<SyncService.GetTimeDateCompletedEventArgs> ehComplete = null;
+			ehComplete = (sender, e) =>
 			{
+				m_SyncService.GetTimeDateCompleted -= ehComplete;
 				if (e.Error != null)
 				{
 					tcsComplete.TrySetException(e.Error);
@@ -47,14 +49,17 @@ namespace Valtatia.MobileSales.Droid.PlatformImplementations
 					tcsComplete.TrySetResult((DateTime)e.Result);
 				}
 			};
+			m_SyncService.GetTimeDateCompleted += ehComplete;
 			m_SyncService.GetTimeDateAsync();
 			return tcsComplete.Task;
 		}
 		public Task<List<Databases.Customers>> GetCustomers(string strKey)
 		{
 			var tcsComplete = new TaskCompletionSource<List<Databases.Customers>>();
-			m_SyncService.GetCustomersCompleted += (sender, e) =>
+			EventHandler<SyncService.GetCustomersCompletedEventArgs> ehComplete = null;
+			ehComplete = (sender, e) =>
 			{
+				m_SyncService.GetCustomersCompleted -= ehComplete;
 				if (e.Error != null)
 				{
 					tcsComplete.TrySetException(e.Error);
@@ -80,6 +85,7 @@ namespace Valtatia.MobileSales.Droid.PlatformImplementations
 					tcsComplete.TrySetResult(listDBCustomers);
 				}
 			};
+			m_SyncService.GetCustomersCompleted += ehComplete;
 			// The key is passed through to the server as given.
 			m_SyncService.GetCustomersAsync(strKey);
 			return tcsComplete.Task;
@@ -87,8 +93,10 @@ namespace Valtatia.MobileSales.Droid.PlatformImplementations
 		public Task<List<Databases.Products>> GetProducts(string strKey)
 		{
 			var tcsComplete = new TaskCompletionSource<List<Databases.Products>>();
-			m_SyncService.GetProductsCompleted += (sender, e) =>
+			EventHandler<SyncService.GetProductsCompletedEventArgs> ehComplete = null;
+			ehComplete = (sender, e) =>
 			{
+				m_SyncService.GetProductsCompleted -= ehComplete;
 				if (e.Error != null)
 				{
 					tcsComplete.TrySetException(e.Error);
@@ -112,6 +120,7 @@ namespace Valtatia.MobileSales.Droid.PlatformImplementations
 					tcsComplete.TrySetResult(listDBProducts);
 				}
 			};
+			m_SyncService.GetProductsCompleted += ehComplete;
 			m_SyncService.GetProductsAsync(strKey);
 			return tcsComplete.Task;
 		}
@@ -122,8 +131,10 @@ namespace Valtatia.MobileSales.Droid.PlatformImplementations
 		public Task<List<Databases.Representatives>> SyncRepresentatives(string strKey, List<Databases.Representatives> listRepresentativesUpload)
 		{
 			var tcsComplete = new TaskCompletionSource<List<Databases.Representatives>>();
-			m_SyncService.SyncRepresentativesCompleted += (sender, e) =>
+			EventHandler<SyncService.SyncRepresentativesCompletedEventArgs> ehComplete = null;
+			ehComplete = (sender, e) =>
 			{
+				m_SyncService.SyncRepresentativesCompleted -= ehComplete;
 				if (e.Error != null)
 				{
 					tcsComplete.TrySetException(e.Error);
@@ -149,6 +160,7 @@ namespace Valtatia.MobileSales.Droid.PlatformImplementations
 					tcsComplete.TrySetResult(listRepresentatives);
 				}
 			};
+			m_SyncService.SyncRepresentativesCompleted += ehComplete;
 			DataTable dtRepresentatives = new DataTable("Representatives");
 			dtRepresentatives.Columns.Add(new DataColumn("RepID", typeof(System.Guid)));
 			dtRepresentatives.Columns.Add(new DataColumn("Initials", typeof(string)));
@@ -170,8 +182,10 @@ namespace Valtatia.MobileSales.Droid.PlatformImplementations
 		public Task<List<Databases.RunCustomers>> SyncRunCustomers(string strKey, List<Databases.RunCustomers> listRunCustomersUpload)
 		{
 			var tcsComplete = new TaskCompletionSource<List<Databases.RunCustomers>>();
-			m_SyncService.SyncRunCustomersCompleted += (sender, e) =>
+			EventHandler<SyncService.SyncRunCustomersCompletedEventArgs> ehComplete = null;
+			ehComplete = (sender, e) =>
 			{
+				m_SyncService.SyncRunCustomersCompleted -= ehComplete;
 				if (e.Error != null)
 				{
 					tcsComplete.TrySetException(e.Error);
@@ -197,6 +211,7 @@ namespace Valtatia.MobileSales.Droid.PlatformImplementations
 					tcsComplete.TrySetResult(listRunCustomers);
 				}
 			};
+			m_SyncService.SyncRunCustomersCompleted += ehComplete;
 			DataTable dtRunCustomers = new DataTable("RunCustomers");
 			dtRunCustomers.Columns.Add(new DataColumn("RunCustomerID", typeof(System.Guid)));
 			dtRunCustomers.Columns.Add(new DataColumn("RunNo", typeof(int)));
@@ -219,8 +234,10 @@ namespace Valtatia.MobileSales.Droid.PlatformImplementations
 		public Task<List<int>> UploadOrders(string strKey, List<Databases.Orders> listOrdersUpload, List<Databases.OrderItems> listOrderItemsUpload)
 		{
 			var tcsComplete = new TaskCompletionSource<List<int>>();
-			m_SyncService.UploadOrdersCompleted += (sender, e) =>
+			EventHandler<SyncService.UploadOrdersCompletedEventArgs> ehComplete = null;
+			ehComplete = (sender, e) =>
 			{
+				m_SyncService.UploadOrdersCompleted -= ehComplete;
 				if (e.Error != null)
 				{
 					tcsComplete.TrySetException(e.Error);
@@ -236,6 +253,7 @@ namespace Valtatia.MobileSales.Droid.PlatformImplementations
 					tcsComplete.TrySetResult(listOrders);
 				}
 			};
+			m_SyncService.UploadOrdersCompleted += ehComplete;
 			DataTable dtOrders = new DataTable("Orders");
 			dtOrders.Columns.Add(new DataColumn("OrderID", typeof(int)));
 			dtOrders.Columns.Add(new DataColumn("RepID", typeof(System.Guid)));

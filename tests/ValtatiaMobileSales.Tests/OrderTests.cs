@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Valtatia.MobileSales;
 using Valtatia.MobileSales.Databases;
 using Valtatia.MobileSales.Screens;
@@ -27,12 +28,27 @@ namespace ValtatiaMobileSales.Tests
         }
 
         /// <summary>Main menu, a button, then the customer tapped in the customer list (all days).</summary>
-        static void PickCustomer(AppRun run, string strButton, int intCustomerID)
+        static frmCustomerList PickCustomer(AppRun run, string strButton, int intCustomerID)
         {
             run.Click(run.Top, strButton);
             var customers = run.TopAs<frmCustomerList>();
             customers.FindByName<Picker>("cboDay").SelectedIndex = 0;
             run.Tap<Customers>(customers, "lvCustomer", c => c.CustomerID == intCustomerID);
+            return customers;
+        }
+
+        /// <summary>Shows the form modally and asks for its result, as its callers do.</summary>
+        static Task<AppMethods.DialogResult> Show(AppRun run, Page page, Func<Task<AppMethods.DialogResult>> formDialogResult)
+        {
+            run.App.MainPage.Navigation.PushModalAsync(new NavigationPage(page)).Wait();
+            return formDialogResult();
+        }
+
+        static void AssertClosedWithCancel(AppRun run, Page pageBelow, Task<AppMethods.DialogResult> task)
+        {
+            Assert.True(task.Wait(10000));
+            Assert.Equal(AppMethods.DialogResult.Cancel, task.Result);
+            Assert.Same(pageBelow, run.Top);
         }
 
         /// <summary>The customer tapped in the customer list, then its unsent order in frmOrderSelect.</summary>
@@ -67,14 +83,26 @@ namespace ValtatiaMobileSales.Tests
             customers.FindByName<Entry>("txtSearch").Text = "deli";
             AppRun.WaitUntil(() => Rows(lvCustomer).Length == 1);
             Assert.Equal("Deli Max", Rows(lvCustomer)[0]);
+
+            // Exit leaves the orders flow without touching the run.
+            run.Click(customers, "btnExit");
+            AppRun.WaitUntil(() => run.Top is frmMain);
+            Assert.Equal(2, ScannerDatabase.GetRunCustomers(7, (int)DateTime.Now.DayOfWeek).Count);
+
+            var fcl = new frmCustomerList();
+            Task<AppMethods.DialogResult> task = Show(run, fcl, fcl.FormDialogResult);
+            run.Click(fcl, "btnExit");
+            AssertClosedWithCancel(run, run.TopAs<frmMain>(), task);
         }
 
         [Fact]
         public void TakeOrder_HeaderLinesSearchAndSecondDepartment()
         {
             var run = AppRun.SignedIn();
-            PickCustomer(run, "btnOrders", 3);
+            var customers = PickCustomer(run, "btnOrders", 3);
             var details = run.TopAs<frmOrderDetails>();
+            run.Tap<Customers>(customers, "lvCustomer", c => c.CustomerID == 3);
+            Assert.Same(details, run.Top);
 
             RunCustomers rcAdded = ScannerDatabase.GetRunCustomers(7, (int)DateTime.Now.DayOfWeek, 3).Single();
             Assert.Equal(2, rcAdded.Order);
@@ -82,6 +110,8 @@ namespace ValtatiaMobileSales.Tests
             details.FindByName<Entry>("txtPONumber").Text = "PO9";
             run.Click(details, "btnOK");
             var items = run.TopAs<frmOrderItems>();
+            run.Click(details, "btnOK");
+            Assert.Same(items, run.Top);
 
             AddLine(run, items, "1001", "0");
             AddLine(run, items, "1001", "1000");
@@ -124,9 +154,12 @@ namespace ValtatiaMobileSales.Tests
 
             run.Tap<OrderItemDetails>(items, "lvOrderItem", i => i.Code == "1001");
             var line = run.TopAs<frmOrderItemDetails>();
-            line.FindByName<Entry>("txtQuantity").Text = "";
-            run.Click(line, "btnOK");
-            Assert.Equal("Invalid Input: Please enter a valid quantity.", run.LastAlert);
+            foreach (string strQuantity in new[] { "", "-" })
+            {
+                line.FindByName<Entry>("txtQuantity").Text = strQuantity;
+                run.Click(line, "btnOK");
+                Assert.Equal("Invalid Input: Please enter a valid quantity.", run.LastAlert);
+            }
             line.FindByName<Entry>("txtQuantity").Text = "4";
             line.FindByName<Entry>("txtPrice").Text = "2.50";
             line.FindByName<Editor>("txtNotes").Text = "fresh";
@@ -146,11 +179,21 @@ namespace ValtatiaMobileSales.Tests
         public void EditOrDeleteOrder_SavesPONumberAndDeletes()
         {
             var run = AppRun.SignedIn();
-            int intOrderID = AddOrder(1, DateTime.Now, false, 10);
+            int intOrderID = AddOrder(1, DateTime.Now, false, 10, 11);
             int intOtherID = AddOrder(1, DateTime.Now, false, 11);
             AddOrder(1, DateTime.Now, true, 11);
+            // An order whose department is not one of the picker's.
+            Orders orderNoDepartment = ScannerDatabase.GetOrders(intOrderID);
+            orderNoDepartment.Department = "";
+            ScannerDatabase.UpdateOrders(orderNoDepartment);
 
             run.Click(run.Top, "btnOrders");
+            var exited = OpenOrder(run, 1, intOrderID);
+            run.Click(exited, "btnExit");
+            var customers = run.TopAs<frmCustomerList>();
+            run.Click(exited, "btnExit");
+            Assert.Same(customers, run.Top);
+
             var details = OpenOrder(run, 1, intOrderID);
             details.FindByName<Entry>("txtPONumber").Text = "PO-NEW";
             run.Click(details, "btnOK");
@@ -159,6 +202,7 @@ namespace ValtatiaMobileSales.Tests
 
             run.Click(OpenOrder(run, 1, intOrderID), "btnDelete");
             Assert.Null(ScannerDatabase.GetOrders(intOrderID));
+            Assert.Empty(ScannerDatabase.GetOrderItemsByOrderID(intOrderID));
             run.Tap<Customers>(run.TopAs<frmCustomerList>(), "lvCustomer", c => c.CustomerID == 1);
             Assert.Equal(new[] { intOtherID }, run.TopAs<frmOrderSelect>().FindByName<ListView>("lvOrders").ItemsSource.Cast<Orders>().Select(o => o.OrderID));
         }
@@ -183,6 +227,12 @@ namespace ValtatiaMobileSales.Tests
             var run = AppRun.SignedIn();
             int intRecentID = AddOrder(1, DateTime.Now.AddDays(-3), true, 10, 11);
             int intOldID = AddOrder(1, DateTime.Now.AddDays(-20), true, 10);
+
+            // Exit in the customer list leaves the history flow without touching the run.
+            run.Click(run.Top, "btnHistory");
+            run.Click(run.TopAs<frmCustomerList>(), "btnExit");
+            AppRun.WaitUntil(() => run.Top is frmMain);
+            Assert.Equal(2, ScannerDatabase.GetRunCustomers(7, (int)DateTime.Now.DayOfWeek).Count);
 
             PickCustomer(run, "btnHistory", 1);
             var history = run.TopAs<frmOrderHistory>();
@@ -219,6 +269,7 @@ namespace ValtatiaMobileSales.Tests
             Assert.Equal("Send Orders: No ordered selected for upload.", run.LastAlert);
 
             int intOrderID = AddOrder(1, DateTime.Now, false, 10);
+            AddOrder(2, DateTime.Now.AddDays(3), false, 10);
             run.Click(main, "btnSendOrder");
             var send = run.TopAs<frmSendOrders>();
             Assert.Equal(new[] { intOrderID }, send.OrderIDList);
@@ -229,6 +280,28 @@ namespace ValtatiaMobileSales.Tests
             Assert.Equal("No", btnDue().Text);
             ((IButtonController)btnDue()).SendClicked();
             Assert.Equal(new[] { intOrderID }, send.OrderIDList);
+
+            // Showing the orders that are not due lists them without choosing them.
+            run.Click(send, "btnShowOnlyDue");
+            Assert.Equal(2, send.FindByName<ListView>("lvCustomer").ItemsSource.Cast<object>().Count());
+            Assert.Equal(new[] { intOrderID }, send.OrderIDList);
+        }
+
+        [Fact]
+        public void OrderForms_WithOrderOrCustomerMissing_CloseWithCancel()
+        {
+            var run = AppRun.SignedIn();
+            Page main = run.Top;
+            int intNoCustomerID = AddOrder(99, DateTime.Now, false, 10);
+
+            var newOrder = new frmOrderDetails(-1, 99, AppGlobals.GuidRepID, AppMethods.OrderOpenMode.NewOrder);
+            AssertClosedWithCancel(run, main, Show(run, newOrder, newOrder.FormDialogResult));
+            var noOrder = new frmOrderDetails(9999, -1, Guid.Empty, AppMethods.OrderOpenMode.EditOrder);
+            AssertClosedWithCancel(run, main, Show(run, noOrder, noOrder.FormDialogResult));
+            var noCustomer = new frmOrderDetails(intNoCustomerID, -1, Guid.Empty, AppMethods.OrderOpenMode.EditOrder);
+            AssertClosedWithCancel(run, main, Show(run, noCustomer, noCustomer.FormDialogResult));
+            var noOrderItems = new frmOrderItems(new Orders { OrderID = 9999 }, AppMethods.OrderOpenMode.EditOrder);
+            AssertClosedWithCancel(run, main, Show(run, noOrderItems, noOrderItems.FormDialogResult));
         }
     }
 }

@@ -71,6 +71,7 @@ namespace ValtatiaMobileSales.Tests
             reps.FindByName<Entry>("txtName").Text = "";
             run.Click(reps, "btnSave");
             Assert.Equal("Invalid Input: Initials or Name cannot be emmpty", run.LastAlert);
+            lvReps.SelectedItem = null;
 
             lvReps.SelectedItem = ((System.Collections.Generic.List<Representatives>)lvReps.ItemsSource)[2];
             run.Click(reps, "btnRemove");
@@ -94,7 +95,7 @@ namespace ValtatiaMobileSales.Tests
             var runs = run.TopAs<frmEditRuns>();
             var lvRuns = runs.FindByName<ListView>("lvRuns");
 
-            foreach (string strInput in new[] { "abc", "7", "9" })
+            foreach (string strInput in new[] { "abc", "99999999999", "7", "9" })
             {
                 run.Click(runs, "btnNew");
                 var input = run.TopAs<frmInputValue>();
@@ -102,12 +103,13 @@ namespace ValtatiaMobileSales.Tests
                 run.Click(input, "btnOK");
                 AppRun.WaitUntil(() => run.Top == runs);
             }
-            Assert.Equal(new[] { "Invalid Input: Invalid number.", "Invalid Input: Run already exists. Please enter new one!" }, run.Alerts);
+            Assert.Equal(new[] { "Invalid Input: Invalid number.", "Invalid Input: Invalid number.", "Invalid Input: Run already exists. Please enter new one!" }, run.Alerts);
             Assert.Equal(new[] { 7, 8, 9 }, lvRuns.ItemsSource.Cast<RunCustomers>().Select(r => r.RunNo));
 
             lvRuns.SelectedItem = lvRuns.ItemsSource.Cast<RunCustomers>().First();
             run.Click(runs, "btnDelete");
             Assert.Equal(new[] { 8 }, lvRuns.ItemsSource.Cast<RunCustomers>().Select(r => r.RunNo));
+            lvRuns.SelectedItem = null;
             Assert.All(ScannerDatabase.GetRunCustomers(7), rc => Assert.True(rc.Deleted && rc.Modified));
 
             run.Click(runs, "btnClose");
@@ -138,8 +140,18 @@ namespace ValtatiaMobileSales.Tests
             run.Click(runCustomers, "btnDown");
             Assert.Equal(new[] { "Bakery Lane", "Corner Shop", "Deli Max" }, Names(lvRuns));
 
+            lvRuns.SelectedItem = ((System.Collections.Generic.List<RunCustomerDetails>)lvRuns.ItemsSource)[0];
             run.Click(runCustomers, "btnDelete");
-            Assert.Equal(new[] { "Bakery Lane", "Corner Shop" }, Names(lvRuns));
+            Assert.Equal(new[] { "Corner Shop", "Deli Max" }, Names(lvRuns));
+
+            // Nothing is selected after the reload: Up does nothing, and Add appends after the gap
+            // that the deleted customer left.
+            run.Click(runCustomers, "btnUp");
+            run.Click(runCustomers, "btnAdd");
+            run.Tap<Customers>(run.TopAs<frmCustomerList>(), "lvCustomer", c => c.CustomerID == 2);
+            AppRun.WaitUntil(() => run.Top == runCustomers && Names(lvRuns).Length == 3);
+            Assert.Equal(new[] { "Corner Shop", "Deli Max", "Bakery Lane" }, Names(lvRuns));
+            Assert.Equal(new[] { 0, 1, 2 }, ((System.Collections.Generic.List<RunCustomerDetails>)lvRuns.ItemsSource).Select(r => r.Order));
         }
 
         [Fact]

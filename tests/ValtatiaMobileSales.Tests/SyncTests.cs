@@ -71,6 +71,7 @@ namespace ValtatiaMobileSales.Tests
                 Assert.Equal(new[] { "2001", "2002", "2003" }, ScannerDatabase.GetProducts().Select(p => p.Code));
 
                 run.Click(sync, "btnClose");
+                run.Click(sync, "btnClose");
                 AppRun.WaitUntil(() => run.Top == signIn);
                 Assert.Equal(2, signIn.FindByName<Picker>("cboRepName").Items.Count);
             }

@@ -690,7 +690,10 @@ namespace Valtatia.MobileSales.Databases
             {
                 // Calls DeleteOrderItems while already holding the lock. This works because C#
                 // lock is re-entrant on the same thread.
-                DeleteOrderItems(database.Table<OrderItems>().FirstOrDefault(x => x.OrderID == intOrderID));
+                foreach (OrderItems tbOrderItem in database.Table<OrderItems>().Where(x => x.OrderID == intOrderID).ToList())
+                {
+                    DeleteOrderItems(tbOrderItem);
+                }
             }
         }
         public static int DeleteOrderItems()

@@ -13,8 +13,8 @@ namespace Valtatia.MobileSales.Screens
         TaskCompletionSource<AppMethods.DialogResult> m_taskFormDialogResult;
 
         /// <summary>
-        /// Call after showing the page modally; the task completes with Ok only when a customer is
-        /// chosen. Exit pops the page without completing it.
+        /// Call after showing the page modally; the task completes with Ok when a customer is
+        /// chosen, and with Cancel on Exit.
         /// </summary>
         public Task<AppMethods.DialogResult> FormDialogResult()
         {
@@ -168,6 +168,8 @@ namespace Valtatia.MobileSales.Screens
             {
                 Customers objCustomers = (Customers)e.Item;
                 m_intCustomerID = objCustomers.CustomerID;
+                // One tap closes the page: a second quick tap must not pop the page below it.
+                lvCustomer.ItemTapped -= lvCustomer_ItemTapped;
 
                 // Stored so the next time the list opens it preselects this customer.
                 clsSettings.LastCustomerID = m_intCustomerID;
@@ -175,8 +177,7 @@ namespace Valtatia.MobileSales.Screens
                 // The page is popped before the result is set, so the awaiting caller resumes
                 // after the page is gone.
                 await Navigation.PopModalAsync(false);
-                // SetResult throws if the result was already set or FormDialogResult was never
-                // called.
+                // SetResult throws if FormDialogResult was never called.
                 m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Ok);
 
             }
@@ -193,13 +194,16 @@ namespace Valtatia.MobileSales.Screens
             m_intCustomerID = objCustomers.CustomerID;
 
             clsSettings.LastCustomerID = m_intCustomerID;
+            btnOK.IsEnabled = false;
             await Navigation.PopModalAsync(false);
             m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Ok);
         }
 
         async void btnExit_Clicked(object sender, EventArgs e)
         {                           
+            btnExit.IsEnabled = false;
             await Navigation.PopModalAsync(false);            
+            m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Cancel);
         }
 
         void txtSearch_TextChanged(object sender, TextChangedEventArgs e)

@@ -133,6 +133,7 @@ namespace Valtatia.MobileSales.Screens
         {
             // User hasn't done anything so set the
             // TaskCompletionSource Result to Cancel & pop the form off the display
+            btnClose.IsEnabled = false;
             m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Cancel);
             await Navigation.PopModalAsync(false);
         }
@@ -150,6 +151,9 @@ namespace Valtatia.MobileSales.Screens
         void lvReps_ItemSelected (object sender, SelectedItemChangedEventArgs e)
         {
             Representatives rep = (Representatives)lvReps.SelectedItem;
+            // The selection can also change to none.
+            if (rep == null)
+                return;
 
             txtInitials.Text = rep.Initials;
             txtName.Text = rep.Name;

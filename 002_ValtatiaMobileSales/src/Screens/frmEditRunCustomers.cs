@@ -162,6 +162,8 @@ namespace Valtatia.MobileSales.Screens
             m_listRunCustomerDetails = ScannerDatabase.GetRunCustomerDetails (m_intRunNo, cboDay.SelectedIndex, false);
 
             lvRuns.ItemsSource = m_listRunCustomerDetails;
+            // The reloaded rows are new objects, so a row selected before is no longer in the list.
+            lvRuns.SelectedItem = null;
 
             lblItemCount.Text = " Customer Name (" + m_listRunCustomerDetails.Count.ToString() + ")";
             lblRunNo.Text = m_intRunNo.ToString();
@@ -244,6 +246,7 @@ namespace Valtatia.MobileSales.Screens
         async void btnClose_Clicked(object sender, EventArgs e)
         {
             // Set the result which started the form, and then pop the form off the display
+            btnClose.IsEnabled = false;
             m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Ok);
             await Navigation.PopModalAsync(false);
         }
@@ -282,12 +285,13 @@ namespace Valtatia.MobileSales.Screens
                                                     Deleted = false
                                                     });
 
-                // Change the order of the rest of the customers
-                for (int intCounter = intOrder; intCounter < m_listRunCustomerDetails.Count; intCounter++ )
+                // Renumber the other customers by list position around the new one, which also
+                // closes the gaps that deleted customers leave in Order
+                for (int intCounter = 0; intCounter < m_listRunCustomerDetails.Count; intCounter++ )
                 {
                     RunCustomerDetails rcd = m_listRunCustomerDetails[intCounter];
                     // Update the new order
-                    rcd.Order = (intCounter + 1);
+                    rcd.Order = (intCounter < intOrder) ? intCounter : (intCounter + 1);
                     // Update the database
                     ScannerDatabase.InsertReplaceRunCustomers(new RunCustomers
                                                             {

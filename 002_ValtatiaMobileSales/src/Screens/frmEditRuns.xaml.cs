@@ -89,6 +89,9 @@ namespace Valtatia.MobileSales.Screens
         private void lvRuns_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             var item = (RunCustomers)lvRuns.SelectedItem;
+            // The selection can also change to none.
+            if (item == null)
+                return;
             m_intRunNo = item.RunNo;
             btnEdit.IsEnabled = true;
             btnDelete.IsEnabled = true;
@@ -105,11 +108,13 @@ namespace Valtatia.MobileSales.Screens
             await Navigation.PushModalAsync(new NavigationPage(objFrmInput));
             // InputValue is read only after the modal has completed its task.
             AppMethods.DialogResult result = await objFrmInput.FormDialogResult();
+            if (result != AppMethods.DialogResult.Ok)
+                return;
             try
             {
                 m_intRunNo = int.Parse(objFrmInput.InputValue);
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 DisplayAlert("Invalid Input", "Invalid number.", "OK");
                 return;
@@ -165,6 +170,7 @@ namespace Valtatia.MobileSales.Screens
 
         private async void btnClose_Clicked(object sender, EventArgs e)
         {
+            btnClose.IsEnabled = false;
             m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Cancel);
             await Navigation.PopModalAsync(false);
         }

@@ -55,6 +55,7 @@ namespace Valtatia.MobileSales.Screens
 
         private async void btnCancel_Clicked(object sender, EventArgs e)
         {
+            btnCancel.IsEnabled = false;
             m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Cancel);
             await Navigation.PopModalAsync(false);
         }
@@ -64,6 +65,7 @@ namespace Valtatia.MobileSales.Screens
             // Surrounding spaces are trimmed so that callers parsing the value, such as a run
             // number, are not tripped by them.
             m_strInputValue = txtInputValue.Text.Trim();
+            btnOK.IsEnabled = false;
             m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Ok);
             await Navigation.PopModalAsync(false);
         }

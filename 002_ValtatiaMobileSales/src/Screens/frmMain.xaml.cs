@@ -138,12 +138,15 @@ namespace Valtatia.MobileSales.Screens
             // value from the selector on this pass.
             int OrderID = -1, CustomerID;
             // Each pass starts again at the customer list. Whatever result the order forms return,
-            // the loop goes back to customer selection.
+            // the loop goes back to customer selection, until the customer list is left without
+            // a choice.
             while (true)
             {
                 customerForm = new frmCustomerList();
                 await Navigation.PushModalAsync(new NavigationPage(customerForm));
                 dlgResult = await customerForm.FormDialogResult();
+                if (dlgResult != AppMethods.DialogResult.Ok)
+                    break;
                 CustomerID = customerForm.CustomerID;
                 // DayOfWeek is cast to int, so Sunday is 0 and Saturday is 6. The same number is
                 // stored in RunCustomers.Day below, so it must match how runs are keyed by day.
@@ -266,6 +269,8 @@ namespace Valtatia.MobileSales.Screens
 
             await Navigation.PushModalAsync(new NavigationPage(customerForm));
             dlgResult = await customerForm.FormDialogResult();
+            if (dlgResult != AppMethods.DialogResult.Ok)
+                return;
             CustomerID = customerForm.CustomerID;
             // This adds the customer to today's run exactly as the order flow does, so viewing
             // history can also change the run.

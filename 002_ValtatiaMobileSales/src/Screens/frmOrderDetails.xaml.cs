@@ -7,13 +7,17 @@ namespace Valtatia.MobileSales.Screens
 	public partial class frmOrderDetails : ContentPage
 	{
 		private TaskCompletionSource<AppMethods.DialogResult> m_taskFormDialogResult;
+		private TaskCompletionSource<bool> m_taskFormShown = new TaskCompletionSource<bool>();
         /// <summary>
         /// Must be called before any button can finish; every exit path calls SetResult on this
         /// source. Each call replaces the previous source, so an earlier task never completes.
+        /// The caller calls it once the page is shown, which lets a form whose order or customer
+        /// is missing close itself.
         /// </summary>
         public Task<AppMethods.DialogResult> FormDialogResult()
         {
             m_taskFormDialogResult = new TaskCompletionSource<AppMethods.DialogResult>();
+            m_taskFormShown.TrySetResult(true);
             return m_taskFormDialogResult.Task;
         }
 
@@ -116,9 +120,9 @@ namespace Valtatia.MobileSales.Screens
                 lblCustomer.Text = customer.Name;
             else
             {
-				// Runs from the constructor, so m_taskFormDialogResult is only set if the caller
-				// already called FormDialogResult; otherwise this line throws a
-				// NullReferenceException.
+				// Runs from the constructor, before the page is shown, so it waits for the caller to
+				// show the page and call FormDialogResult.
+				await m_taskFormShown.Task;
 				await Navigation.PopModalAsync(false);
                 m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Cancel);
             }
@@ -144,6 +148,7 @@ namespace Valtatia.MobileSales.Screens
                 }
                 else
                 {
+                    await m_taskFormShown.Task;
                     await Navigation.PopModalAsync(false);
                     m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Cancel);
                     return;
@@ -157,6 +162,7 @@ namespace Valtatia.MobileSales.Screens
 			{
 				// The order differs from the other exits: the result is set first, so the caller
 				// can resume before the page has closed.
+				await m_taskFormShown.Task;
 				m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Cancel);
 				await Navigation.PopModalAsync(false);
                 return;
@@ -248,6 +254,7 @@ namespace Valtatia.MobileSales.Screens
             m_objOrder.Department = m_strDepartment;
 			m_objOrder.Uploaded = false;
 
+			btnOK.IsEnabled = false;
 			await Navigation.PopModalAsync(false);
 
             // The result is set after the modal has closed, so code waiting on FormDialogResult
@@ -273,6 +280,7 @@ namespace Valtatia.MobileSales.Screens
 
 		async void btnExit_Clicked(System.Object sender, System.EventArgs e)
 		{
+			btnExit.IsEnabled = false;
 			await Navigation.PopModalAsync(false);
             m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Cancel);
 		}

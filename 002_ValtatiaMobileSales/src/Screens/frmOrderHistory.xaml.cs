@@ -126,6 +126,7 @@ namespace Valtatia.MobileSales.Screens
 				m_intOrderID = datOrder.OrderID;
 				// The page is popped before the result is set, so the awaiting caller resumes
 				// after the page has gone.
+				btnOK.IsEnabled = false;
 				await Navigation.PopModalAsync(false);
 				m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Ok);
 			}
@@ -165,6 +166,7 @@ namespace Valtatia.MobileSales.Screens
 					});
 				}
 
+				btnUse.IsEnabled = false;
 				await Navigation.PopModalAsync(false);
 				m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Yes);
 			}
@@ -172,6 +174,7 @@ namespace Valtatia.MobileSales.Screens
 
 		private async void btnExit_Clicked(object sender, EventArgs e)
 		{
+			btnExit.IsEnabled = false;
 		    await Navigation.PopModalAsync(false);
             m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Cancel);
 		}

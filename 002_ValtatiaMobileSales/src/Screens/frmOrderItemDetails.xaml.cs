@@ -97,7 +97,9 @@ namespace Valtatia.MobileSales.Screens
             String strPrice = txtPrice.Text.Trim();
             String strNotes = txtNotes.Text.Trim();
 
-            if(strQty.Length == 0)
+            // The per-keystroke filter only stops "." in the quantity, so text such as "-" or
+            // "1,000" is refused here too.
+            if(!Int32.TryParse(strQty, out _))
             {
                 DisplayAlert("Invalid Input", "Please enter a valid quantity.", "OK");
                 txtQuantity.Focus();
@@ -111,8 +113,6 @@ namespace Valtatia.MobileSales.Screens
                 return false;
             }
 
-            // Parse can still throw on input such as "-" or "1,000", which the per-keystroke
-            // filters let through.
             m_objOrderItemDetail.Quantity = Int32.Parse(strQty);
             m_objOrderItemDetail.Price = Decimal.Parse(strPrice);
             m_objOrderItemDetail.Notes = strNotes;
@@ -173,8 +173,8 @@ namespace Valtatia.MobileSales.Screens
         }
 
         /// <summary>
-        /// Only the decimal point is filtered here; other non-digit characters pass through to
-        /// Int32.Parse in Save.
+        /// Only the decimal point is filtered here; Save refuses other text that is not a whole
+        /// number.
         /// </summary>
         void txtQuantity_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -188,6 +188,7 @@ namespace Valtatia.MobileSales.Screens
             {
                 // The page is popped before the result is set, so the caller resumes after the
                 // modal is gone.
+                btnOK.IsEnabled = false;
                 await Navigation.PopModalAsync(false);
                 m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Ok);
             }

@@ -19,6 +19,7 @@ namespace Valtatia.MobileSales.Screens
         #region "Variables"
 
         private TaskCompletionSource<DialogResult> m_taskFormDialogResult;
+		private TaskCompletionSource<bool> m_taskFormShown = new TaskCompletionSource<bool>();
 		private OrderOpenMode m_OrderOpenMode = OrderOpenMode.NewOrder;
 		private int m_intOrderID;
 		private int m_intCustomerID;
@@ -39,9 +40,10 @@ namespace Valtatia.MobileSales.Screens
 		public Task<DialogResult> FormDialogResult()
 		{
 			// A fresh TaskCompletionSource is made on every call, so the caller must call this
-			// before the form sets a result. Otherwise SetResult in Exit or PopulateData hits a
-			// null field.
+			// before the form sets a result. Otherwise SetResult in Exit hits a null field.
+			// PopulateData waits for this call before it closes the form.
 			m_taskFormDialogResult = new TaskCompletionSource<DialogResult>();
+			m_taskFormShown.TrySetResult(true);
 			return m_taskFormDialogResult.Task;
 		}
 
@@ -241,9 +243,10 @@ namespace Valtatia.MobileSales.Screens
 					{
 						Databases.Orders objOrder = ScannerDatabase.GetOrders(m_intOrderID);
 						// If the order to edit is missing from the database, the form closes and
-						// reports Cancel.
+						// reports Cancel once the caller has shown it.
 						if (objOrder == null)
 						{
+							await m_taskFormShown.Task;
 							await this.Navigation.PopModalAsync(false);
 							m_taskFormDialogResult.SetResult(DialogResult.Cancel);
 						} else {
@@ -435,6 +438,7 @@ namespace Valtatia.MobileSales.Screens
         {
             // The modal is popped before the result is set, so the awaiting caller resumes with
             // this page already gone.
+            btnExit.IsEnabled = false;
             await this.Navigation.PopModalAsync(false);
             m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Cancel);
         }
@@ -477,9 +481,10 @@ namespace Valtatia.MobileSales.Screens
         //Department changed, change department
         private void cboDepartment_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // SelectedIndex is -1 when nothing is selected, so indexing Items here would throw;
-            // the early guard in PopulateDepartment does not cover a saved department that is not
-            // in the list.
+            // SelectedIndex is -1 when nothing is selected, such as for an order whose department
+            // is not in the list, and there is no department to switch to.
+            if (cboDepartment.SelectedIndex < 0)
+                return;
             string strDepartment = cboDepartment.Items[cboDepartment.SelectedIndex];
 
             // The comparison stops the reload when the selection is set back to the department

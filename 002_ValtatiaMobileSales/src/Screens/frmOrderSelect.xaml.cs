@@ -80,6 +80,7 @@ namespace Valtatia.MobileSales.Screens
         /// </summary>
         private async void btnNew_Clicked(object sender, EventArgs e)
         {
+            btnNew.IsEnabled = false;
             await Navigation.PopModalAsync(false);
 
             ((TaskCompletionSource<AppMethods.DialogResult>)m_taskFormDialogResult).SetResult(AppMethods.DialogResult.Yes);
@@ -87,6 +88,7 @@ namespace Valtatia.MobileSales.Screens
 
         private async void btnExit_Clicked(object sender, EventArgs e)
         {
+            btnExit.IsEnabled = false;
             await Navigation.PopModalAsync(false);
 
             ((TaskCompletionSource<AppMethods.DialogResult>)m_taskFormDialogResult).SetResult(AppMethods.DialogResult.Cancel);
@@ -104,6 +106,8 @@ namespace Valtatia.MobileSales.Screens
                 int intOrderID = ((Databases.Orders)e.Item).OrderID;
        
                 m_intOrderID = intOrderID;
+                // One tap closes the page: a second quick tap must not pop the page below it.
+                lvOrders.ItemTapped -= lvOrders_ItemTapped;
 
                 await Navigation.PopModalAsync(false);
 

@@ -96,6 +96,7 @@ namespace Valtatia.MobileSales.Screens
                 m_strProductCode = product.Code;
             }
 
+            btnOK.IsEnabled = false;
             await Navigation.PopModalAsync(false);
 
             ((TaskCompletionSource<AppMethods.DialogResult>)m_taskFormDialogResult).SetResult(AppMethods.DialogResult.Ok);
@@ -103,6 +104,7 @@ namespace Valtatia.MobileSales.Screens
 
         private async void btnExit_Clicked(object sender, EventArgs e)
         {
+            btnExit.IsEnabled = false;
             await Navigation.PopModalAsync(false);
 
             ((TaskCompletionSource<AppMethods.DialogResult>)m_taskFormDialogResult).SetResult(AppMethods.DialogResult.Cancel);

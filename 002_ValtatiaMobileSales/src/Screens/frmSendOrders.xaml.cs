@@ -68,9 +68,9 @@ namespace Valtatia.MobileSales.Screens
 					m_intNumSelectedOrders++;
 				}
 
-				// An empty button text means the filter is on, so only due orders stay listed and
-				// in the ID list.
-				if (btnShowOnlyDue.Text=="" || orderItem.Due)
+				// Only due orders start in the ID list. The button text "X" means the filter is on,
+				// so orders that are not due are not listed either.
+				if (orderItem.Due)
 				{
 					if (!m_lstOrderIDs.Contains(orderItem.OrderID))
 					{
@@ -83,7 +83,8 @@ namespace Valtatia.MobileSales.Screens
 					{
 						m_lstOrderIDs.Remove(orderItem.OrderID);
 					}
-					m_listOrderItemDetails.Remove(orderItem);
+					if (btnShowOnlyDue.Text == "X")
+						m_listOrderItemDetails.Remove(orderItem);
 				}
 			}
 
@@ -152,12 +153,14 @@ namespace Valtatia.MobileSales.Screens
 		private async void btnOK_Clicked(object sender, EventArgs e)
 		{
 			// The page is removed before the awaiting caller resumes.
+			btnOK.IsEnabled = false;
 			await this.Navigation.PopModalAsync(false);
 			m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Ok);
 		}
 
 		private async void btnExit_Clicked(object sender, EventArgs e)
 		{
+			btnExit.IsEnabled = false;
 			await this.Navigation.PopModalAsync(false);
 			m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Cancel);
 		}

@@ -44,6 +44,7 @@ namespace Valtatia.MobileSales.Screens
 
 		private async void btnCancel_Clicked(object sender, EventArgs e)
 		{
+			btnCancel.IsEnabled = false;
 			await this.Navigation.PopModalAsync(false);
 		}
 	}

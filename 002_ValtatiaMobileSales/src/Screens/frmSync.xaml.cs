@@ -263,8 +263,9 @@ namespace Valtatia.MobileSales.Screens
         async void btnClose_Clicked(object sender, EventArgs e)
         {
             // FormDialogResult must have been called before the page is shown, or
-            // m_taskFormDialogResult is null here; a second click would also fail because
-            // SetResult can only be called once.
+            // m_taskFormDialogResult is null here. SetResult can only be called once, so the
+            // button takes no second click.
+            btnClose.IsEnabled = false;
             m_taskFormDialogResult.SetResult(DialogResult.Cancel);
             await Navigation.PopModalAsync();
         }
