@@ -26,13 +26,16 @@ namespace ValtatiaMobileSales.Tests
 
         public readonly App App;
         public readonly List<string> Alerts = new List<string>();
+        /// <summary>What escaped the screens' async void handlers: each would end the app on a phone.</summary>
+        public readonly List<Exception> Crashes = new List<Exception>();
         /// <summary>Answers for the next Yes/No questions; an empty queue answers Yes.</summary>
         public readonly Queue<bool> Answers = new Queue<bool>();
 
         public AppRun()
         {
-            // As on a phone's main thread, the screens' async handlers run without xunit's context.
-            SynchronizationContext.SetSynchronizationContext(null);
+            // As on a phone's main thread, the screens' async handlers run without xunit's context,
+            // and what escapes them counts as a crash.
+            SynchronizationContext.SetSynchronizationContext(new CrashContext());
             lock (s_locker)
             {
                 if (!s_blnStarted)
@@ -91,6 +94,7 @@ namespace ValtatiaMobileSales.Tests
         public void Click(Page page, string strButton)
         {
             ((IButtonController)page.FindByName<Button>(strButton)).SendClicked();
+            Assert.Empty(Crashes);
         }
 
         public void Menu(Page page, string strText)
@@ -103,6 +107,26 @@ namespace ValtatiaMobileSales.Tests
         {
             ListView lv = page.FindByName<ListView>(strList);
             lv.NotifyRowTapped(lv.ItemsSource.Cast<T>().ToList().FindIndex(i => fits(i)), null);
+            Assert.Empty(Crashes);
+        }
+
+        /// <summary>Runs each continuation at once, on the thread that posts it, and keeps what a handler throws.</summary>
+        class CrashContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                try
+                {
+                    callback(state);
+                }
+                catch (Exception ex)
+                {
+                    lock (s_current.Crashes)
+                    {
+                        s_current.Crashes.Add(ex);
+                    }
+                }
+            }
         }
 
         public string LastAlert
