@@ -100,6 +100,7 @@ namespace ValtatiaMobileSales.Tests
         public void Menu(Page page, string strText)
         {
             ((IMenuItemController)page.ToolbarItems.Single(t => t.Text == strText)).Activate();
+            Assert.Empty(Crashes);
         }
 
         /// <summary>Taps the first row of the list that fits.</summary>
