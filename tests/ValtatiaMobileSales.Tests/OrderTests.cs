@@ -101,6 +101,7 @@ namespace ValtatiaMobileSales.Tests
             var run = AppRun.SignedIn();
             var customers = PickCustomer(run, "btnOrders", 3);
             var details = run.TopAs<frmOrderDetails>();
+            // A second tap, or a second OK below, on a page that has closed does nothing.
             run.Tap<Customers>(customers, "lvCustomer", c => c.CustomerID == 3);
 
             RunCustomers rcAdded = ScannerDatabase.GetRunCustomers(7, (int)DateTime.Now.DayOfWeek, 3).Single();
@@ -186,6 +187,7 @@ namespace ValtatiaMobileSales.Tests
             ScannerDatabase.UpdateOrders(orderNoDepartment);
 
             run.Click(run.Top, "btnOrders");
+            // Exit tapped twice closes the order once.
             var exited = OpenOrder(run, 1, intOrderID);
             run.Click(exited, "btnExit");
             run.Click(exited, "btnExit");

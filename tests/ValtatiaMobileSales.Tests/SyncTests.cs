@@ -70,6 +70,7 @@ namespace ValtatiaMobileSales.Tests
                 Assert.Equal(new[] { "Alpine Grocers", "Bayside Deli", "Cedar Market" }, ScannerDatabase.GetCustomers().Select(c => c.Name));
                 Assert.Equal(new[] { "2001", "2002", "2003" }, ScannerDatabase.GetProducts().Select(p => p.Code));
 
+                // Close tapped twice closes the page once.
                 run.Click(sync, "btnClose");
                 run.Click(sync, "btnClose");
                 AppRun.WaitUntil(() => run.Top == signIn);
