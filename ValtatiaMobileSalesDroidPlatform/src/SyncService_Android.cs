@@ -45,8 +45,7 @@ namespace Valtatia.MobileSales.Droid.PlatformImplementations
 				}
 				else
 				{
-					// The result arrives untyped and is unboxed to DateTime.
-					tcsComplete.TrySetResult((DateTime)e.Result);
+					tcsComplete.TrySetResult(e.Result);
 				}
 			};
 			m_SyncService.GetTimeDateCompleted += ehComplete;

@@ -35,7 +35,7 @@ namespace Valtatia.MobileSales.Screens
 
             ToolbarItem tbiUpdate = new ToolbarItem();
             tbiUpdate.Text = "Update PDA";
-            tbiUpdate.Icon = (FileImageSource)StrIconName;
+            tbiUpdate.Icon = StrIconName;
             // Secondary order places these entries in the overflow menu instead of on the toolbar.
             tbiUpdate.Order = ToolbarItemOrder.Secondary;
 
@@ -52,7 +52,7 @@ namespace Valtatia.MobileSales.Screens
 
             ToolbarItem tbiEditReps = new ToolbarItem();
             tbiEditReps.Text = "Edit Reps";
-            tbiEditReps.Icon = (FileImageSource)StrIconName;
+            tbiEditReps.Icon = StrIconName;
             tbiEditReps.Order = ToolbarItemOrder.Secondary;
 
             tbiEditReps.Clicked += async (sender, e) =>
@@ -67,7 +67,7 @@ namespace Valtatia.MobileSales.Screens
 
             ToolbarItem tbiEditRuns = new ToolbarItem();
             tbiEditRuns.Text = "Edit Runs";
-            tbiEditRuns.Icon = (FileImageSource)StrIconName;
+            tbiEditRuns.Icon = StrIconName;
             tbiEditRuns.Order = ToolbarItemOrder.Secondary;
 
             tbiEditRuns.Clicked += async (sender, e) =>
@@ -82,7 +82,7 @@ namespace Valtatia.MobileSales.Screens
 
             ToolbarItem tbiSettings = new ToolbarItem();
             tbiSettings.Text = "Settings";
-            tbiSettings.Icon = (FileImageSource)StrIconName;
+            tbiSettings.Icon = StrIconName;
             tbiSettings.Order = ToolbarItemOrder.Secondary;
 
             tbiSettings.Clicked += async (sender, e) =>
@@ -95,7 +95,7 @@ namespace Valtatia.MobileSales.Screens
 
             ToolbarItem tbiLogout = new ToolbarItem();
             tbiLogout.Text = "Logout";
-            tbiLogout.Icon = (FileImageSource)StrIconName;
+            tbiLogout.Icon = StrIconName;
             tbiLogout.Order = ToolbarItemOrder.Secondary;
 
             tbiLogout.Clicked += async (sender, e) =>

@@ -75,7 +75,7 @@ namespace Valtatia.MobileSales.Screens
         {
             // A department not in the list gives index -1, which leaves the picker with no
             // selection.
-            cboDepartment.SelectedIndex = cboDepartment.SelectedIndex = cboDepartment.Items.IndexOf(m_objOrderItemDetail.Department);
+            cboDepartment.SelectedIndex = cboDepartment.Items.IndexOf(m_objOrderItemDetail.Department);
             txtProductCode.Text = m_objOrderItemDetail.Code;
             txtProductDescription.Text = m_objOrderItemDetail.Name;
             txtQuantity.Text = m_objOrderItemDetail.Quantity.ToString();

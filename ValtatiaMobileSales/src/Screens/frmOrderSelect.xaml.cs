@@ -83,7 +83,7 @@ namespace Valtatia.MobileSales.Screens
             btnNew.IsEnabled = false;
             await Navigation.PopModalAsync(false);
 
-            ((TaskCompletionSource<AppMethods.DialogResult>)m_taskFormDialogResult).SetResult(AppMethods.DialogResult.Yes);
+            m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Yes);
         }
 
         private async void btnExit_Clicked(object sender, EventArgs e)
@@ -91,7 +91,7 @@ namespace Valtatia.MobileSales.Screens
             btnExit.IsEnabled = false;
             await Navigation.PopModalAsync(false);
 
-            ((TaskCompletionSource<AppMethods.DialogResult>)m_taskFormDialogResult).SetResult(AppMethods.DialogResult.Cancel);
+            m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Cancel);
         }
        
 
@@ -111,7 +111,7 @@ namespace Valtatia.MobileSales.Screens
 
                 await Navigation.PopModalAsync(false);
 
-                ((TaskCompletionSource<AppMethods.DialogResult>)m_taskFormDialogResult).SetResult(AppMethods.DialogResult.Ok);
+                m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Ok);
             }
         }
         #endregion

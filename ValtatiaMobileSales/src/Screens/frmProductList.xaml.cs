@@ -99,7 +99,7 @@ namespace Valtatia.MobileSales.Screens
             btnOK.IsEnabled = false;
             await Navigation.PopModalAsync(false);
 
-            ((TaskCompletionSource<AppMethods.DialogResult>)m_taskFormDialogResult).SetResult(AppMethods.DialogResult.Ok);
+            m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Ok);
         }
 
         private async void btnExit_Clicked(object sender, EventArgs e)
@@ -107,7 +107,7 @@ namespace Valtatia.MobileSales.Screens
             btnExit.IsEnabled = false;
             await Navigation.PopModalAsync(false);
 
-            ((TaskCompletionSource<AppMethods.DialogResult>)m_taskFormDialogResult).SetResult(AppMethods.DialogResult.Cancel);
+            m_taskFormDialogResult.SetResult(AppMethods.DialogResult.Cancel);
         }
 
         void txtSearch_TextChanged(object sender, TextChangedEventArgs e)

@@ -27,7 +27,7 @@ namespace Valtatia.MobileSales.Screens
 
 			btnExit.Clicked += btnExit_Clicked;
 			btnOK.Clicked += btnOK_Clicked;
-			btnShowOnlyDue.Clicked += btnShowOnlyDue_Clicked; ;
+			btnShowOnlyDue.Clicked += btnShowOnlyDue_Clicked;
 			lvCustomer.ItemTapped += lvCustomer_ItemTapped;
 
 			PopulateData();
