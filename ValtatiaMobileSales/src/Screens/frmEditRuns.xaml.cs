@@ -141,7 +141,7 @@ namespace Valtatia.MobileSales.Screens
             
             frmEditRunCustomers objFrmEditRuns = new frmEditRunCustomers(m_intRunNo);
             await Navigation.PushModalAsync(new NavigationPage(objFrmEditRuns));
-            AppMethods.DialogResult result = await objFrmEditRuns.FormDialogResult();
+            await objFrmEditRuns.FormDialogResult();
         }
 
         private async void btnDelete_Clicked(object sender, EventArgs e)

@@ -43,8 +43,7 @@ namespace Valtatia.MobileSales.Screens
             {
                 frmSync updateForm = new frmSync();
                 await Navigation.PushModalAsync(new NavigationPage(updateForm));
-                AppMethods.DialogResult dlgResult;
-                dlgResult = await updateForm.FormDialogResult();
+                await updateForm.FormDialogResult();
                 // The labels are refreshed after sync because the rep name and run number shown
                 // come from AppGlobals.
                 PopulateData();
@@ -59,8 +58,7 @@ namespace Valtatia.MobileSales.Screens
             {
                 frmEditReps repForm = new frmEditReps();
                 await Navigation.PushModalAsync(new NavigationPage(repForm));
-                AppMethods.DialogResult dlgResult;
-                dlgResult = await repForm.FormDialogResult();
+                await repForm.FormDialogResult();
                 // Editing reps can change AppGlobals.StrRepName, so the labels are refreshed.
                 PopulateData();
             };
@@ -75,8 +73,7 @@ namespace Valtatia.MobileSales.Screens
                 // The run customer editor opens on the run currently shown.
                 frmEditRunCustomers runForm = new frmEditRunCustomers(AppGlobals.IntRunNo);
                 await Navigation.PushModalAsync(new NavigationPage(runForm));
-                AppMethods.DialogResult dlgResult;
-                dlgResult = await runForm.FormDialogResult();
+                await runForm.FormDialogResult();
                 PopulateData();
             };
 
@@ -320,8 +317,6 @@ namespace Valtatia.MobileSales.Screens
                     OrderID = frmCustDetails.OrderID;
                     if (dlgResult == AppMethods.DialogResult.Ok)
                     {
-                        Orders OrdHeader = frmCustDetails.Order;
-
                         frmOrder = new frmOrderItems(frmCustDetails.Order, AppMethods.OrderOpenMode.ViewOrder);
                         await Navigation.PushModalAsync(new NavigationPage(frmOrder));
                         dlgResult = await frmOrder.FormDialogResult();
@@ -338,7 +333,7 @@ namespace Valtatia.MobileSales.Screens
             await Navigation.PushModalAsync(new NavigationPage(productListForm));
             // The product list's result is awaited but not used, so browsing products changes
             // nothing on this page.
-            AppMethods.DialogResult dlgResult = await productListForm.FormDialogResult();
+            await productListForm.FormDialogResult();
         }
     }
 }

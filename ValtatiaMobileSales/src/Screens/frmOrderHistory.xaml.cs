@@ -141,8 +141,6 @@ namespace Valtatia.MobileSales.Screens
 				// Items are read under the old OrderID before the order is changed and inserted.
 				List<OrderItemDetails> datOrderItem = ScannerDatabase.GetOrderItemsDetails(datOrder.OrderID);
 
-				int intOldOrderID = (datOrder).OrderID;
-
 				DateTime datDate = DateTime.Now;
 				int intDays =  (int)(datDate.GetNextWeekDay() - datDate).TotalDays;
 

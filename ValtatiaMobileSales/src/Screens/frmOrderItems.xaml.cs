@@ -228,8 +228,7 @@ namespace Valtatia.MobileSales.Screens
 
 			// For a new order, the last used department replaces the department passed in on the
 			// order.
-			AppMethods.OrderOpenMode enumOrderOpenMode = m_OrderOpenMode;
-			switch(enumOrderOpenMode)
+			switch(m_OrderOpenMode)
 			{
 				case AppMethods.OrderOpenMode.NewOrder:
 					{
@@ -457,10 +456,9 @@ namespace Valtatia.MobileSales.Screens
                 frmOrderItemDetails objForm = new frmOrderItemDetails(blnModified, objOrderItemDetails);
 
                 await Navigation.PushModalAsync(new NavigationPage(objForm));
-                DialogResult eDlgRes = await objForm.FormDialogResult();
+                await objForm.FormDialogResult();
                 // The line is reloaded from the database afterwards whatever the dialog result
                 // was, so changes saved by the detail form appear.
-                objOrderItemDetails = objForm.OrderItemDetails;
 
                 //Refrsh the display
                 this.LoadOrderTable();

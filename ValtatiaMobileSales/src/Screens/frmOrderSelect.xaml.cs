@@ -103,9 +103,7 @@ namespace Valtatia.MobileSales.Screens
         {
             if (e != null)
             {
-                int intOrderID = ((Databases.Orders)e.Item).OrderID;
-       
-                m_intOrderID = intOrderID;
+                m_intOrderID = ((Databases.Orders)e.Item).OrderID;
                 // One tap closes the page: a second quick tap must not pop the page below it.
                 lvOrders.ItemTapped -= lvOrders_ItemTapped;
 

@@ -114,8 +114,7 @@ namespace Valtatia.MobileSales.Screens
         {
             // Each keystroke starts its own one-shot timer, so typing five characters reloads five
             // times, each about a second after its keystroke, the last one using the final text.
-            var IntervalTime = TimeSpan.FromSeconds(1);
-            Device.StartTimer(IntervalTime, () => {
+            Device.StartTimer(TimeSpan.FromSeconds(1), () => {
                 PopulateData();
 
                 // Returning false stops the timer after a single run.

@@ -179,7 +179,7 @@ namespace Valtatia.MobileSales.Screens
 				frmOrderItems dlgOrderItems = new frmOrderItems(dlgOrderDetails.Order, AppMethods.OrderOpenMode.ViewOrder);
 
 				await Navigation.PushModalAsync(new NavigationPage(dlgOrderItems)); 
-				AppMethods.DialogResult resultDialogItems = await dlgOrderItems.FormDialogResult();
+				await dlgOrderItems.FormDialogResult();
 			}
 		}
 	}

@@ -55,7 +55,6 @@ namespace Valtatia.MobileSales.Screens
 		#region "Methods"
 		void CreateMenu ()
 		{
-			AppMethods.DialogResult dlgResult;
 			// Create toolbar menu items.
 			const string strIcon = "Images\\Select64.png";
 			var Update = new ToolbarItem {
@@ -66,8 +65,8 @@ namespace Valtatia.MobileSales.Screens
 			Update.Clicked += async (sender, e) => {
 				frmSync scrSync = new frmSync ();
 				await Navigation.PushModalAsync (new NavigationPage (scrSync));
-				// now need to wait for form to close and retrieve dlg value
-				dlgResult = await scrSync.FormDialogResult ();
+				// now need to wait for form to close
+				await scrSync.FormDialogResult ();
 				// The sync screen can change reps and runs, so both pickers are reloaded once it
 				// closes.
 				PopulateData ();
@@ -84,8 +83,8 @@ namespace Valtatia.MobileSales.Screens
 			Reps.Clicked += async (sender, e) => {
 				frmEditReps scrEditReps = new frmEditReps ();
 				await Navigation.PushModalAsync (new NavigationPage (scrEditReps));
-				// now need to wait for form to close and retrieve dlg value
-				dlgResult = await scrEditReps.FormDialogResult ();
+				// now need to wait for form to close
+				await scrEditReps.FormDialogResult ();
 				// Reload so edited or deleted reps show in the picker.
 				PopulateData ();
 			};
@@ -101,8 +100,8 @@ namespace Valtatia.MobileSales.Screens
 			Runs.Clicked += async (sender, e) => {
 				frmEditRuns scrEditRuns = new frmEditRuns ();
 				await Navigation.PushModalAsync (new NavigationPage (scrEditRuns));
-				// now need to wait for form to close and retrieve dlg value
-				dlgResult = await scrEditRuns.FormDialogResult ();
+				// now need to wait for form to close
+				await scrEditRuns.FormDialogResult ();
 				PopulateData ();
 			};
 
