@@ -151,10 +151,10 @@ namespace Valtatia.MobileSales.Screens
                 bool result = await DisplayAlert("Question?" , "Would you like to delete this Run No" , "Yes" , "No");
                 if(result == true)
                 {
-                    RunCustomers x = (RunCustomers)lvRuns.SelectedItem;
+                    RunCustomers selectedRun = (RunCustomers)lvRuns.SelectedItem;
                     // This is a soft delete. Every row of the run is flagged Deleted and Modified
                     // and stored again rather than removed.
-                    foreach (RunCustomers rc in ScannerDatabase.GetRunCustomers(x.RunNo, false))
+                    foreach (RunCustomers rc in ScannerDatabase.GetRunCustomers(selectedRun.RunNo, false))
                     {
                         rc.Modified = true;
                         rc.Deleted = true;

@@ -152,18 +152,18 @@ namespace Valtatia.MobileSales.Screens
 			m_ListRepresentatives = ScannerDatabase.GetRepresentativesDeleted (false);
 			cboRepName.Items.Clear ();
 			// we need to default to Rep ID has stored on last "sign in"
-			int MyReps = 0;
-			int pick = 0;
+			int pickRep = 0;
+			int pickRun = 0;
 			int counter = 0;
 			// If a rep ID appears twice, the last match wins.
 			foreach (Representatives RepItem in m_ListRepresentatives) {
 				cboRepName.Items.Add (RepItem.Name);
 				if (RepItem.RepID == clsSettings.LastRepID) {
-					MyReps = counter;
+					pickRep = counter;
 				}
 				counter++;
 			}
-			cboRepName.SelectedIndex = MyReps;
+			cboRepName.SelectedIndex = pickRep;
 
 
 			m_ListRunCustomers = ScannerDatabase.GetRunCustomersDistinct (false);
@@ -174,11 +174,11 @@ namespace Valtatia.MobileSales.Screens
 			foreach (RunCustomers RunItem in m_ListRunCustomers) {
 				cboRun.Items.Add (RunItem.RunNo.ToString ());
 				if (RunItem.RunNo == clsSettings.LastRunNo) {
-					pick = counter;
+					pickRun = counter;
 				}
 				counter++;
 			}
-			cboRun.SelectedIndex = pick;
+			cboRun.SelectedIndex = pickRun;
 		}
 
 		#endregion

@@ -103,9 +103,9 @@ namespace Valtatia.MobileSales.Screens
 
                     // Only orders not yet uploaded are read, and of those only the ones the caller
                     // chose are sent.
-                    List<Orders> Ord1 = ScannerDatabase.GetOrders(false);
+                    List<Orders> PendingOrders = ScannerDatabase.GetOrders(false);
                     List<Orders> UploadOrders = new List<Orders>();
-                    foreach (Orders i in Ord1)
+                    foreach (Orders i in PendingOrders)
                     {
                         if (m_lstOrderIDs.Contains(i.OrderID))
                         {
@@ -115,20 +115,20 @@ namespace Valtatia.MobileSales.Screens
 
                     // Item rows are copied into plain OrderItems so only these six fields are sent
                     // with each order.
-                    List<OrderDetailsSending> OIDS1 = ScannerDatabase.GetOrderItemsDetailsSending(false, false);
+                    List<OrderDetailsSending> PendingOrderItems = ScannerDatabase.GetOrderItemsDetailsSending(false, false);
                     List<OrderItems> UploadOrderItems = new List<OrderItems>();
-                    foreach (OrderDetailsSending i in OIDS1)
+                    foreach (OrderDetailsSending i in PendingOrderItems)
                     {
                         if (m_lstOrderIDs.Contains(i.OrderID))
                         {
-                            OrderItems OI1 = new OrderItems();
-                            OI1.OrderItemID = i.OrderItemID;
-                            OI1.OrderID = i.OrderID;
-                            OI1.ProductID = i.ProductID;
-                            OI1.Quantity = i.Quantity;
-                            OI1.Price = i.Price;
-                            OI1.Notes = i.Notes;
-                            UploadOrderItems.Add(OI1);
+                            OrderItems UploadOrderItem = new OrderItems();
+                            UploadOrderItem.OrderItemID = i.OrderItemID;
+                            UploadOrderItem.OrderID = i.OrderID;
+                            UploadOrderItem.ProductID = i.ProductID;
+                            UploadOrderItem.Quantity = i.Quantity;
+                            UploadOrderItem.Price = i.Price;
+                            UploadOrderItem.Notes = i.Notes;
+                            UploadOrderItems.Add(UploadOrderItem);
                         }
                     }
 
@@ -149,9 +149,9 @@ namespace Valtatia.MobileSales.Screens
                     strSecurityKey = Security.GetKey();
                     // Only locally modified reps are sent; the list returned by the server
                     // replaces the local table.
-                    List<Representatives> Rep1 = ScannerDatabase.GetRepresentativesModified(true);
+                    List<Representatives> ModifiedReps = ScannerDatabase.GetRepresentativesModified(true);
 
-                    List<Representatives> UpdRepresentative = await DependencyService.Get<ISyncService>().SyncRepresentatives(strSecurityKey, Rep1);
+                    List<Representatives> UpdRepresentative = await DependencyService.Get<ISyncService>().SyncRepresentatives(strSecurityKey, ModifiedReps);
                     ScannerDatabase.InsertReplaceRepresentativesAll(UpdRepresentative);
 
                     await pbProgress.ProgressTo(1 / dblDivider * dblProgress, 250, Easing.Linear);
@@ -161,9 +161,9 @@ namespace Valtatia.MobileSales.Screens
                     lblStatus.Text = "Syncing Runs...";
 
                     strSecurityKey = Security.GetKey();
-                    List<RunCustomers> RC1 = ScannerDatabase.GetRunCustomersModified(true);
+                    List<RunCustomers> ModifiedRunCustomers = ScannerDatabase.GetRunCustomersModified(true);
 
-                    List<RunCustomers> UpdRunCustomers = await DependencyService.Get<ISyncService>().SyncRunCustomers(strSecurityKey, RC1);
+                    List<RunCustomers> UpdRunCustomers = await DependencyService.Get<ISyncService>().SyncRunCustomers(strSecurityKey, ModifiedRunCustomers);
                     ScannerDatabase.InsertReplaceRunCustomersAll(UpdRunCustomers);
 
                     await pbProgress.ProgressTo(1 / dblDivider * dblProgress, 250, Easing.Linear);
@@ -175,15 +175,15 @@ namespace Valtatia.MobileSales.Screens
                     strSecurityKey = Security.GetKey();
 
                     intCounter = 0;
-                    List<Customers> GetCustomers = await DependencyService.Get<ISyncService>().GetCustomers(strSecurityKey);
+                    List<Customers> DownloadedCustomers = await DependencyService.Get<ISyncService>().GetCustomers(strSecurityKey);
                     // Sequence records the order the server returned the customers in, starting at
                     // 0.
-                    foreach (Customers c in GetCustomers)
+                    foreach (Customers c in DownloadedCustomers)
                     {
                         c.Sequence = intCounter;
                         intCounter++;
                     }
-                    ScannerDatabase.ReplaceCustomersAll(GetCustomers);
+                    ScannerDatabase.ReplaceCustomersAll(DownloadedCustomers);
 
                     await pbProgress.ProgressTo(1 / dblDivider * dblProgress, 250, Easing.Linear);
                     dblProgress++;
@@ -193,13 +193,13 @@ namespace Valtatia.MobileSales.Screens
                     intCounter = 0;
                     strSecurityKey = Security.GetKey();
 
-                    List<Products> GetProducts = await DependencyService.Get<ISyncService>().GetProducts(strSecurityKey);
-                    foreach (Products c in GetProducts)
+                    List<Products> DownloadedProducts = await DependencyService.Get<ISyncService>().GetProducts(strSecurityKey);
+                    foreach (Products p in DownloadedProducts)
                     {
-                        c.Sequence = intCounter;
+                        p.Sequence = intCounter;
                         intCounter++;
                     }
-                    ScannerDatabase.ReplaceProductsAll(GetProducts);
+                    ScannerDatabase.ReplaceProductsAll(DownloadedProducts);
 
                     await pbProgress.ProgressTo(1 / dblDivider * dblProgress, 250, Easing.Linear);
                     dblProgress++;
