@@ -28,12 +28,12 @@ namespace Valtatia.MobileSales
         /// </summary>
         public static DateTime GetNextWeekDay(this DateTime dFromDate)
         {
-            DateTime dToday = dFromDate;
+            DateTime dNextDay = dFromDate;
             do
             {
-                dToday = dToday.AddDays(1);
-            } while (dToday.DayOfWeek == DayOfWeek.Saturday || dToday.DayOfWeek == DayOfWeek.Sunday);
-            return dToday;
+                dNextDay = dNextDay.AddDays(1);
+            } while (dNextDay.DayOfWeek == DayOfWeek.Saturday || dNextDay.DayOfWeek == DayOfWeek.Sunday);
+            return dNextDay;
         }
 
         /// <summary>
@@ -49,8 +49,8 @@ namespace Valtatia.MobileSales
             dSelectedDate = DateTime.Now;
             // DayOfWeek counts Sunday as 0, so subtracting it lands on Sunday; on a Wednesday (3)
             // this steps back three days.
-            int intD = (int)dSelectedDate.DayOfWeek;
-            dFirstDayOfWeek = dSelectedDate.AddDays(-intD);
+            int intDayOfWeek = (int)dSelectedDate.DayOfWeek;
+            dFirstDayOfWeek = dSelectedDate.AddDays(-intDayOfWeek);
 
             // With intNumWeeks 2 this is 14 days back from this week's Sunday. A negative count
             // moves forward instead.

@@ -129,16 +129,16 @@ public class clsSecurity
         //or 1 or beyond) to account for client / server time synchronization
         //or network latency issues (not to mention human factors).
 
-        long lngMinutes = 0;
+        long lngWindowIndex = 0;
 
         //round ticks to nearest window
-        lngMinutes = System.Convert.ToInt64(Math.Round(System.Convert.ToDouble(dtTimestamp.Ticks) / (System.Convert.ToDouble(TimeSpan.TicksPerSecond * TEMPORAL_KEY_WINDOW))));
+        lngWindowIndex = System.Convert.ToInt64(Math.Round(System.Convert.ToDouble(dtTimestamp.Ticks) / (System.Convert.ToDouble(TimeSpan.TicksPerSecond * TEMPORAL_KEY_WINDOW))));
 
         //compute view port
-        lngMinutes = lngMinutes + intLookAroundOffset;
+        lngWindowIndex = lngWindowIndex + intLookAroundOffset;
 
         //return byte array
-        return System.BitConverter.GetBytes(lngMinutes);
+        return System.BitConverter.GetBytes(lngWindowIndex);
     }
     private static byte[] ConcatByteArrays(params byte[][] abytArrays)
     {
