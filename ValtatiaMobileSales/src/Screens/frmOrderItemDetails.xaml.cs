@@ -99,7 +99,7 @@ namespace Valtatia.MobileSales.Screens
 
             // The per-keystroke filter only stops "." in the quantity, so text such as "-" or
             // "1,000" is refused here too.
-            if(!Int32.TryParse(strQty, out _))
+            if(!Int32.TryParse(strQty, out int intQty))
             {
                 DisplayAlert("Invalid Input", "Please enter a valid quantity.", "OK");
                 txtQuantity.Focus();
@@ -113,7 +113,7 @@ namespace Valtatia.MobileSales.Screens
                 return false;
             }
 
-            m_objOrderItemDetail.Quantity = Int32.Parse(strQty);
+            m_objOrderItemDetail.Quantity = intQty;
             m_objOrderItemDetail.Price = Decimal.Parse(strPrice);
             m_objOrderItemDetail.Notes = strNotes;
 
